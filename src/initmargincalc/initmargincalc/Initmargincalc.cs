@@ -1,0 +1,12 @@
+using BLL;
+
+namespace Initmargin
+{
+    public partial class Initmargincalc : BllDisposable
+    {
+
+        public Initmargincalc()
+        {
+        }
+    }
+}
