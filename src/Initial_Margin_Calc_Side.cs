@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 
 namespace Initmargin
 {
@@ -51,15 +50,15 @@ namespace Initmargin
                             var i = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 | loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcWhereclausebranch = "('-1',";
-                                lcWhereclauseholder = "('-1',";
-                                lcBranchclausedealer = "('-1',";
+                                lcWhereclausebranch = "and LEDGER1.BRANCH_CODE IN ('-1',";
+                                lcWhereclauseholder = "and BANK_ACNO IN ('-1',";
+                                lcBranchclausedealer = "and DLP_DEALER_BRANCH.BRANCH_CODE IN ('-1',";
                                 i = 0;
                                 for (i = 0; i < loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
-                                    lcWhereclausebranch = lcWhereclausebranch + "'" + loLdcommon.gaSubbranchho[i] + "',";
-                                    lcWhereclauseholder = lcWhereclauseholder + "'" + loLdcommon.gaSubbranchho[i] + "',";
-                                    lcBranchclausedealer = lcBranchclausedealer + "'" + loLdcommon.gaSubbranchho[i] + "',";
+                                    lcWhereclausebranch = lcWhereclausebranch + "'" + loLdcommon.gaSubbranchho[i] + "'";
+                                    lcWhereclauseholder = lcWhereclauseholder + "'" + loLdcommon.gaSubbranchho[i] + "'";
+                                    lcBranchclausedealer = lcBranchclausedealer + "'" + loLdcommon.gaSubbranchho[i] + "'";
 
                                     if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
@@ -82,7 +81,7 @@ namespace Initmargin
                                 {
                                     i = 0;
 
-                                    lcDealercodeclause += " and DLP_DEALER.DEALER_CODE IN ('-1',";
+                                    lcDealercodeclause += " and (TDEALER_INFO.DEALER_CODE IN ('-1',";
                                     for (i = 0; i <= loLdcommon.gaSubbranchcode.Length - 1; i++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -104,7 +103,7 @@ namespace Initmargin
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcDealercodeclause = lcDealercodeclause + "'" + loLdcommon.gaSubbranchcode[i] + "' or DLP_DEALER.CROSS_DEALER='" + loLdcommon.gaSubbranchcode[i] + "',";
+                                            lcDealercodeclause = lcDealercodeclause + "'" + loLdcommon.gaSubbranchcode[i] + "') or TDEALER_INFO.CROSS_DEALER='" + loLdcommon.gaSubbranchcode[i] + "' or TDEALER_INFO.DEALER_CODE IN ('-1',";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
@@ -122,11 +121,11 @@ namespace Initmargin
                                         {
                                             if ((loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty))
                                             {
-                                                lcDealercodeclause = lcDealercodeclause + ",";
+                                                lcDealercodeclause = lcDealercodeclause + "";
                                             }
                                             else
                                             {
-                                                lcDealercodeclause = lcDealercodeclause + ")";
+                                                lcDealercodeclause = lcDealercodeclause + "'-1'))";
                                                 break;
                                             }
                                         }

@@ -11,7 +11,6 @@ using Microsoft.SqlServer.Server;
 using Ldcommon;
 using System.Reflection;
 using System.Data.Common;
-using globalreports;
 
 namespace Initmargin {
     public partial class Initmargincalc: BllDisposable {
@@ -63,9 +62,9 @@ namespace Initmargin {
                                     lcBranchfilter = lcBranchfilter + "'" + loLdcommon.gaSubbranchho[j] + "',";
                                     if (j + 1 <= loLdcommon.gaSubbranchho.Length - 1) {
                                         if (loLdcommon.gaSubbranchho[j + 1].Trim() != string.Empty) {
-                                            lcBranchfilter = lcBranchfilter + "'";
+                                            lcBranchfilter = lcBranchfilter + "";
                                         } else {
-                                            lcBranchfilter = lcBranchfilter + "''";
+                                            lcBranchfilter = lcBranchfilter + "'')";
                                             break;
                                         }
                                     }
@@ -91,9 +90,9 @@ namespace Initmargin {
                                         }
                                         if (j + 1 <= loLdcommon.gaSubbranchcode.Length - 1) {
                                             if (loLdcommon.gaSubbranchcode[j + 1].Trim() != string.Empty) {
-                                                lcFoCond = lcFoCond + "'";
+                                                lcFoCond = lcFoCond + "";
                                             } else {
-                                                lcFoCond = lcFoCond + "''";
+                                                lcFoCond = lcFoCond + "1=0)";
                                                 break;
                                             }
                                         }
@@ -103,7 +102,6 @@ namespace Initmargin {
                             } else {
                                 lcBranchfilter = " and reltable.branchcode in (";
                                 lcBranchfilter = lcBranchfilter + "select subbranchcode from angelcommon.brokucc where mapinid =  '" + loLdcommon.gcFirmnumber + "' and userid = '" + loLdcommon.gcUserid + "')";
-                                lcBranchfilter += " and exists ";
 
                             }
                         } else {
@@ -112,19 +110,20 @@ namespace Initmargin {
                     }
                 }
 
-                loSQl = " select * from (Select distinct a.accoutcode clientcode,a.accountname clientname,ACTDEACTREASON,ACTDEACTDESC,ACTDEACTDATE,";
+                loSQl = " select * from (Select distinct a.accoutcode clientcode,a.accountname clientname,p.ACTDEACTREASON,p.ACTDEACTDESC,p.ACTDEACTDATE,";
                 loSQl = loSQl + "  a.BSECODE, a.NSECODE,   A.MCXCODE,A.NCDEXCODE,BILLTABLE.BANKCODE, FO.FCODE as  SUBFAMILYCODE,FO.FNAME as SUBFAMILYNAME,FOFAMILY.fcode as FAMILYCODE,FOFAMILY.FNAME FAMILYNAME,";
                 loSQl = loSQl + " A.MOBILE MOBILE, A.EMAIL EMAIL, A.PANNO PAN,";
                 loSQl = loSQl + " A.branchcode,a.fedcode,a.SEGMENT, N.NAME,  to_char(a.begdate, 'dd/mm/yyyy') openingdate, p.UCCPASSSTATUS as activeinactive,";
-                loSQl = loSQl + " DEALCODE, CAREOFDEALCODE, a.INTRODUCERCODE, FODEALER.FNAME AS DEALERNAME,";
+                loSQl = loSQl + " reltable.DEALCODE, reltable.CAREOFDEALCODE, a.INTRODUCERCODE, FODEALER.FNAME AS DEALERNAME,";
                 loSQl = loSQl + "";
                 loSQl = loSQl + " BILLTABLE.TEAMLEADCODE,TEAMLEAD.FCODE AS TEAMLEADFCODE,";
-                loSQl = loSQl + " RELATIONSHIPMGR ,FNAME RELATIONSHIPNAME, srno ";
+                loSQl = loSQl + " RELATIONSHIPMGR ,RELMGR.FNAME RELATIONSHIPNAME, reltable.srno ";
                 loSQl = loSQl + " FROM";
                 loSQl = loSQl + "  reltable ";
-                loSQl = loSQl + " AND TS.TRADESUBSCODE=reltable.tradesubscode";
+                loSQl = loSQl + " LEFT JOIN DEALMAST ON DEALMAST.accoutcode=reltable.accoutcode";
                 loSQl = loSQl + " LEFT jOIN client.client1 A ON DEALMAST.CARPORATE=A.CARPORATEE";
                 loSQl = loSQl + " INNER JOIN apmas ON apmas.acccode = a.branchcode";
+                loSQl = loSQl + " LEFT JOIN BILLTABLE ON BILLTABLE.accoutcode=reltable.accoutcode";
                 loSQl = loSQl + " LEFT  JOIN lcommon.folio FO ON reltable.familycode=FO.FCODE";
                 loSQl = loSQl + " LEFT  JOIN lcommon.folio FOFAMILY ON DEALMAST.FAMILYCODE=FOFAMILY.FCODE";
                 loSQl = loSQl + " LEFT  JOIN lcommon.folio FODEALER ON DEALMAST.SUBFAMILYCODE=FODEALER.FCODE";
@@ -133,6 +132,7 @@ namespace Initmargin {
                 loSQl = loSQl + " LEFT OUTER JOIN";
                 loSQl = loSQl + " (";
                 loSQl = loSQl + " SELECT fedcode, max(todate) todate, ACTDEACTREASON, ACTDEACTDESC, ACTDEACTDATE, UCCPASSSTATUS,  BRANCHCODE,  REPLACE(REPLACE(EXCH,'NSE-CM','NSECM'),'NSE-FO','NSEFO')  ";
+                loSQl = loSQl + " EXCH FROM angelcommon.brokucc GROUP BY fedcode, ACTDEACTREASON, ACTDEACTDESC, ACTDEACTDATE, UCCPASSSTATUS, BRANCHCODE, EXCH";
                 loSQl = loSQl + " ) P";
                 loSQl = loSQl + " ON p.FEDCODE = A.FEDCODE";
                 loSQl = loSQl + "  ";
@@ -142,26 +142,32 @@ namespace Initmargin {
                 loSQl = loSQl + " and unitable.fedcode = reltable.fedcode";
                 loSQl = loSQl + " and unitable.branchcode = reltable.branchcode";
                 loSQl = loSQl + " LEFT JOIN";
-                loSQl = loSQl + "";
-                loSQl = loSQl + " left join (select carporate, subbranch,dealcode,careofdealcode,tradesubscode,ratetable,familycode from lcommon.tradsubamst where mapinid='" + loLdcommon.gcFirmnumber + "') TS ON TS.SUBBRANCH=C.BRANCHCODE ";
+                loSQl = loSQl + " lcommon.folio RELMGR ON reltable.RELATIONSHIPMGR=RELMGR.FCODE";
+                loSQl = loSQl + " left join (select carporate, subbranch,dealcode,careofdealcode,tradesubscode,ratetable,familycode from lcommon.tradsubamst where mapinid='" + loLdcommon.gcFirmnumber + "') TS ON TS.SUBBRANCH=A.BRANCHCODE ";
+                loSQl = loSQl + " AND TS.TRADESUBSCODE=reltable.tradesubscode";
                 loSQl = loSQl + " inner join";
                 loSQl = loSQl + " (";
                 loSQl = loSQl + " SELECT fedcode, max(todate) todate,branchcode, clientcode,";
                 loSQl = loSQl + " REPLACE(REPLACE(EXCH,'NSE-CM','NSECM'),'NSE-FO','NSEFO')";
                 loSQl = loSQl + " EXCH,UCCPASSSTATUS,ACTDEACTREASON,ACTDEACTDESC,ACTDEACTDATE";
+                loSQl = loSQl + " FROM angelcommon.brokucc GROUP BY fedcode, branchcode, clientcode, EXCH, UCCPASSSTATUS, ACTDEACTREASON, ACTDEACTDESC, ACTDEACTDATE";
+                loSQl = loSQl + " ) U ON U.clientcode=reltable.accoutcode WHERE 1 = 1";
                 loSQl = loSQl + " " + lcOtherfilters;
                 loSQl = loSQl + tcFostring + lcBranchfilter + lcFoCond;
-                loSQl = loSQl + " ";
+                loSQl = loSQl + " ) ";
                 if (tcOrdercriteria == "0") {
-                    loSQl = loSQl + " ORDER BY a.accoutcode";
+                    loSQl = loSQl + " ORDER BY clientcode";
                 } else if (tcOrdercriteria == "1") {
-                    loSQl = loSQl + " ORDER BY a.accountname";
+                    loSQl = loSQl + " ORDER BY clientname";
                 } else {
-                    loSQl = loSQl + " ORDER BY a.accoutcode";
+                    loSQl = loSQl + " ORDER BY clientcode";
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(loSQl, loLdcommon.gcConn);
                 int rows = loLdcommon.moDataadapter.Fill(loClidt);
                 loLdcommon.gcErrormessage = "Client List fetched successfully. Records fetched - " + loClidt.Rows.Count.ToString();
+                if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) {
+                    loLdcommon.gcConn.Close();
+                }
                 return loClidt;
             } catch (Exception e) {
                 int lnLinenumber = 0;

@@ -6,7 +6,7 @@ using Oracle.ManagedDataAccess.Client;
 namespace Initmargin {
     #region Calling Interface
 
-    public class Initmargincalc: BLL.BllDisposable
+    public partial class Initmargincalc: BLL.BllDisposable
     {
         public DataTable  CollateralConfirmation(int tnAngleselection,string tcClientfilter,Ldcommon.ldclasslibrary   loLdcommon,string tcStartclientname,string tcEndclientname,DateTime tdStartTransactiondate,DateTime tdEndTransactiondate,string tcStatus,String tcExchangecode,String tcStartclientcode,String tcEndclientcode)
         {
@@ -61,7 +61,7 @@ namespace Initmargin {
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
                                     lnI = 0;
-                                    lcCompanycode += " and TRAN_BRANCH_CODE IN (";
+                                    lcCompanycode += " and (";
                                     for (lnI = 0; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -96,7 +96,7 @@ namespace Initmargin {
                                         {
                                             if (loLdcommon.gaSubbranchcode[lnI + 1].Trim() != string.Empty)
                                             {
-                                                lcCompanycode += ",";
+                                                lcCompanycode += " or ";
                                             }
                                             else
                                             {

@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Initmargin
 {
-    public class Initmargincalc : BLL.BllDisposable
+    public partial class Initmargincalc : BLL.BllDisposable
     {
         public DataTable Initmargindigclientfilter(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria,
         string tcFostring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon, string tcStartclientcode, string tcEndclientcode,
@@ -90,7 +90,7 @@ namespace Initmargin
                             i = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcSubbranch = " and cm.branchcode in (";
+                                lcSubbranch = " and (cm.branchcode in (";
                                 i = 0;
                                 for (i = 0; (i <= (loLdcommon.gaSubbranchho.Length - 1)); i++)
                                 {
@@ -100,11 +100,11 @@ namespace Initmargin
                                     {
                                         if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranch += " ) or cm.branchcode in (";
+                                            lcSubbranch += " null) or cm.branchcode in (";
                                         }
                                         else
                                         {
-                                            lcSubbranch += " null)";
+                                            lcSubbranch += " null))";
                                             break;
                                         }
                                     }
@@ -115,7 +115,7 @@ namespace Initmargin
 
                                     i = 0;
 
-                                    lcFilterconsolidation += " and ( cm.branchcode in (";
+                                    lcFilterconsolidation += " and ( (";
                                     i = 0;
                                     for (i = 0; (i <= (loLdcommon.gaSubbranchcode.Length - 1)); i++)
                                     {
@@ -165,11 +165,11 @@ namespace Initmargin
                                         {
                                             if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                             {
-                                                lcFilterconsolidation += ") or cm.branchcode in (";
+                                                lcFilterconsolidation += " 1=0) or (";
                                             }
                                             else
                                             {
-                                                lcFilterconsolidation += " null )";
+                                                lcFilterconsolidation += " 1=0 ))";
                                                 break;
                                             }
                                         }
@@ -204,7 +204,8 @@ namespace Initmargin
                 lcQuery += "cm.OWN,cm.BUY,cm.SELL,to_date(LastCheckdate,'dd/MM/yyyy') as lastDATE, to_date(cm.LastCheckdate,'dd/MM/yyyy') as LastCheckdate,";
                 lcQuery += "cm.Loginstatus ,cm.Clientstatus ,dim.nMarginfo as markmar,dim.nMarginamt as marginamt,dim.nLedbalance as nLedbalance ,cm.Angel_cl_group as Angelgroup,dim.nMarginfactor,sysdate as updatedon,cm.telphoneoffice as telephone,mobile as mobile,email as email";
                 lcQuery += ",to_date('01/01/2014', 'dd/mm/yyyy') as ToDate,sysdate as todate1,bill_margin_additional as billmar,Sessionmargin as dateclient,Expiryclientmargin as expclient,clientmurgin as clientmargin,extendclientsessionmargin as extclient,others ";
-                lcQuery += " from client2 cm with (nolock) left outer join delivery_inst_margin dim on cm.clientcode=dim.clientcode";
+                lcQuery += ",cm.Sendtime,cm.Date_fr,cm.Date_to,cm.Starttime,cm.Endtime,cm.Workingdays";
+                lcQuery += " from client2 cm left outer join delivery_inst_margin dim on cm.clientcode=dim.clientcode";
                 lcQuery += " where cm.firmnumber='" + loLdcommon.gcFirmnumber + "'";
                 lcQuery += " and cm.Clientstatus in (1,2) and cm.Loginstatus in (1,3)";
                 lcQuery = lcQuery + lcConclient;
@@ -222,7 +223,7 @@ namespace Initmargin
                         {
                             if (tcOrdercriteria == "Decendingorderbilldate")
                             {
-                                lcQuery += " order by to_date desc";
+                                lcQuery += " order by Todate desc";
                             }
                             else
                             {
@@ -245,6 +246,7 @@ namespace Initmargin
 
                 lcQuery += " Select Clientcode,Reqpath,to_char(date_fr,'dd/MM/yyyy') as frdate,to_char(date_to,'dd/MM/yyyy') as todate,";
                 lcQuery += " receivemail,Starttime,Endtime,Options ";
+                lcQuery += ",Firmnumber,Financialyear,\"DATE\",Sendto,Condate1,Con1,Con2,Option1,Schedulertype,Scheduler,Sendtime,Date_fr,Date_to,Gmtflag,Workingdays ";
                 lcQuery += "from angelclientschedulersettingclmst";
                 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);

@@ -1,0 +1,6 @@
+namespace LdAddon
+{
+    public class ldclasslibrary
+    {
+    }
+}
