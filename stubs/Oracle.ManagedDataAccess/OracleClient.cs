@@ -63,13 +63,13 @@ namespace Oracle.ManagedDataAccess.Client
 
     public class OracleParameter
     {
-        public string ParameterName;
-        public object Value;
+        internal readonly string gcName;
+        internal readonly object moValue;
 
         public OracleParameter(string tcName, object toValue)
         {
-            ParameterName = tcName;
-            Value = toValue;
+            gcName = tcName;
+            moValue = toValue;
         }
     }
 
@@ -122,7 +122,7 @@ namespace Oracle.ManagedDataAccess.Client
             loCommand.CommandText = OracleFunctions.ToSqlite(SelectCommand.gcCommandtext);
             foreach (OracleParameter loParameter in SelectCommand.Parameters.moList)
             {
-                loCommand.Parameters.AddWithValue(loParameter.ParameterName, loParameter.Value ?? DBNull.Value);
+                loCommand.Parameters.AddWithValue(loParameter.gcName, loParameter.moValue ?? DBNull.Value);
             }
             using (SqliteDataReader loReader = loCommand.ExecuteReader())
             {

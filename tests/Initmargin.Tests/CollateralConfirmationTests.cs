@@ -88,10 +88,7 @@ namespace Initmargin.Tests
         [Fact]
         public void BranchUsersSeeTheirBranches()
         {
-            Ldcommon.ldclasslibrary loOnebranch = moDatabase.Session();
-            loOnebranch.gcBranchid = "A01";
-            loOnebranch.gcBranchcode = "B2";
-            Assert.Equal(new[] { "K2" }, Collaterals(loOnebranch));
+            Assert.Equal(new[] { "K2" }, Collaterals(moDatabase.OneBranch("A01", "B2")));
 
             Assert.Equal(new[] { "K1", "K2" }, Collaterals(moDatabase.SubHo("A01", "B1", "B2")));
 

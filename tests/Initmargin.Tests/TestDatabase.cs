@@ -45,11 +45,19 @@ namespace Initmargin.Tests
             return loLdcommon;
         }
 
-        // The same session as a sub-HO user of the given branch id with a short list of branches.
-        public Ldcommon.ldclasslibrary SubHo(string tcBranchid, params string[] taBranches)
+        // The same session as a user of one branch.
+        public Ldcommon.ldclasslibrary OneBranch(string tcBranchid, string tcBranchcode)
         {
             Ldcommon.ldclasslibrary loLdcommon = Session();
             loLdcommon.gcBranchid = tcBranchid;
+            loLdcommon.gcBranchcode = tcBranchcode;
+            return loLdcommon;
+        }
+
+        // The same session as a sub-HO user of the given branch id with a short list of branches.
+        public Ldcommon.ldclasslibrary SubHo(string tcBranchid, params string[] taBranches)
+        {
+            Ldcommon.ldclasslibrary loLdcommon = OneBranch(tcBranchid, "");
             loLdcommon.gnSubho = 1;
             loLdcommon.gaSubbranchho = taBranches.Append("").ToArray();
             return loLdcommon;
