@@ -256,11 +256,13 @@ namespace Oracle.ManagedDataAccess.Client
             return taArgs.Length % 2 == 0 ? taArgs[taArgs.Length - 1] : null;
         }
 
-        // sysdate becomes a call, and an ORDER BY closing the statement is resolved as Oracle does,
+        // sysdate becomes a call, each operand of || (a name, bind parameter or string literal) counts
+        // NULL as '', and an ORDER BY closing the statement is resolved as Oracle does,
         // against the names of the select list: a term naming a select-list column becomes its position.
         internal static string ToSqlite(string tcSql)
         {
             string lcSql = Regex.Replace(tcSql, @"\bsysdate\b", "sysdate()", RegexOptions.IgnoreCase);
+            lcSql = Regex.Replace(lcSql, @"(?<=\|\|\s*)(:?[\w$#.]+|'(?:[^']|'')*')|(:?[\w$#.]+|'(?:[^']|'')*')(?=\s*\|\|)", "ifnull($0,'')");
             char[] laMask = lcSql.ToCharArray();
             int lnDepth = 0;
             char lcQuote = '\0';

@@ -40,14 +40,17 @@ namespace Initmargin.Tests
         [Fact]
         public void ReturnsTheDepositsOfTheDatesWithTheirBarcode()
         {
+            // K5 has no serial number: its barcode is firm and collateral number, as Oracle's || gives.
+            moDatabase.Execute("INSERT INTO initmargin_master (COLLATERAL_NO, CLIENT_CODE, REFERENCE_DATE, MARGIN_AMOUNT) VALUES ('K5', 'C5', '2026-12-04 00:00:00', 100)");
             Ldcommon.ldclasslibrary loLdcommon = moDatabase.Session();
             DataTable loTable = Call(loLdcommon, "ALL");
 
-            Assert.Equal(new[] { "K1", "K3" }, TestDatabase.Column(loTable, "COLLATERAL_NO"));
+            Assert.Equal(new[] { "K1", "K3", "K5" }, TestDatabase.Column(loTable, "COLLATERAL_NO"));
             Assert.Equal("InitMarginData", loTable.TableName);
             Assert.Equal("F01K11", loTable.Rows[0]["BARCODE"]);
+            Assert.Equal("F01K5", loTable.Rows[2]["BARCODE"]);
             Assert.Equal(500m, loTable.Rows[0]["MARGIN_AMOUNT"]);
-            Assert.Equal("Total recods loaded:2", loLdcommon.gcErrormessage);
+            Assert.Equal("Total recods loaded:3", loLdcommon.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
         }
 
