@@ -54,7 +54,7 @@ namespace Initmargin
                                 lcWhereclauseholder = "and BANK_ACNO IN ('-1',";
                                 lcBranchclausedealer = "and DLP_DEALER_BRANCH.BRANCH_CODE IN ('-1',";
                                 i = 0;
-                                for (i = 0; i < loLdcommon.gaSubbranchho.Length - 1; i++)
+                                for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++)
                                 {
                                     lcWhereclausebranch = lcWhereclausebranch + "'" + loLdcommon.gaSubbranchho[i] + "'";
                                     lcWhereclauseholder = lcWhereclauseholder + "'" + loLdcommon.gaSubbranchho[i] + "'";
@@ -75,6 +75,12 @@ namespace Initmargin
                                             lcBranchclausedealer = lcBranchclausedealer + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcWhereclausebranch = lcWhereclausebranch + ")";
+                                        lcWhereclauseholder = lcWhereclauseholder + ")";
+                                        lcBranchclausedealer = lcBranchclausedealer + ")";
                                     }
                                 }
                                 if (loLdcommon.gnFamilyfilter == 1 | loLdcommon.gnSubFamilyfilter == 1 | loLdcommon.gnDealerfilter == 1 | loLdcommon.gnTeamleaderfilter == 1 | loLdcommon.gnIntroducerfilter == 1 | loLdcommon.gnRelationshipfilter == 1 | loLdcommon.gnCurDealerfilter == 1 | loLdcommon.gnCrossdealerfilter == 1)
@@ -128,6 +134,10 @@ namespace Initmargin
                                                 lcDealercodeclause = lcDealercodeclause + "'-1'))";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcDealercodeclause = lcDealercodeclause + "'-1'))";
                                         }
                                     }
                                 }
@@ -493,8 +503,8 @@ namespace Initmargin
                 lcSqlCommand = "select firm_number,fin_year,contract_note,upper(page_edesc) as page_edesc,'' as file_type,date1, ";
                 lcSqlCommand = lcSqlCommand + "'' as alternate_edesc,'' as submenu_id,0 as file_sel,'' as file_path,'' as digital_refno,'' as digital_maker, ";
                 lcSqlCommand = lcSqlCommand + "'' as dpid,'' as account_type,'' as bank_acno,0 as tran_type,'' as ifsc_code,'' as client_code,'' as branch_code,'' as digital_mandatory ";
-                lcSqlCommand = lcSqlCommand + "from v_bnksetmst_con union all select firm_number,fin_year,doc_no,page_edesc,'',date1, ";
-                lcSqlCommand = lcSqlCommand + "'','',0,'','','','','','',0,'','','','' from tsms_upload ";
+                lcSqlCommand = lcSqlCommand + "from v_bnksetmst_con where 1 = 0 union all select firm_number,fin_year,doc_no,page_edesc,'',date1, ";
+                lcSqlCommand = lcSqlCommand + "'','',0,'','','','','','',0,'','','','' from tsms_upload where 1 = 0 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlCommand, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loDatatable1);
 

@@ -39,7 +39,7 @@ namespace Initmargin {
                 }
                 string lcOtherfilters = string.Empty;
                 if (tcClientfilter.Trim() != string.Empty) {
-                    lcOtherfilters = lcOtherfilters + " and " + tcClientfilter.Replace("'", "''") + "";
+                    lcOtherfilters = lcOtherfilters + " and " + tcClientfilter + "";
                 }
                 if (!string.IsNullOrEmpty(tcStartclientcode) && !string.IsNullOrEmpty(tcEndclientcode)) {
                     lcOtherfilters = lcOtherfilters + " and reltable.accoutcode between '" + tcStartclientcode.Replace("'", "''") + "' and '" + tcEndclientcode.Replace("'", "''") + "'";
@@ -67,6 +67,8 @@ namespace Initmargin {
                                             lcBranchfilter = lcBranchfilter + "'')";
                                             break;
                                         }
+                                    } else {
+                                        lcBranchfilter = lcBranchfilter + "'')";
                                     }
                                 }
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1) {
@@ -95,6 +97,8 @@ namespace Initmargin {
                                                 lcFoCond = lcFoCond + "1=0)";
                                                 break;
                                             }
+                                        } else {
+                                            lcFoCond = lcFoCond + "1=0)";
                                         }
                                     }
                                 }

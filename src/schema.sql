@@ -40,7 +40,7 @@ CREATE TABLE delivery_inst_margin (
     Expiryclientmargin NUMBER(18,2), clientmurgin NUMBER(18,2), extendclientsessionmargin NUMBER(18,2), others VARCHAR2(100)
 );
 CREATE TABLE angelclientschedulersettingclmst (
-    Firmnumber VARCHAR2(10), Financialyear VARCHAR2(10), Clientcode VARCHAR2(20), "DATE" VARCHAR2(20), Sendto VARCHAR2(50),
+    Firmnumber VARCHAR2(10), Financialyear VARCHAR2(10), Clientcode VARCHAR2(20), "DATE" DATE, Sendto VARCHAR2(50),
     Condate1 DATE, Con1 VARCHAR2(10), Con2 VARCHAR2(10), Option1 VARCHAR2(10), Options NUMBER(2), Reqpath VARCHAR2(260),
     receivemail VARCHAR2(100), Schedulertype VARCHAR2(20), Scheduler VARCHAR2(20), Sendtime VARCHAR2(10), Date_fr DATE,
     Date_to DATE, Gmtflag NUMBER(1), Starttime VARCHAR2(10), Endtime VARCHAR2(10), Workingdays NUMBER(2)

@@ -57,6 +57,10 @@ namespace Initmargin {
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchcode += ")";
+                                    }
                                 }
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
                                 {
@@ -103,6 +107,10 @@ namespace Initmargin {
                                                 lcCompanycode += ")";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcCompanycode += ")";
                                         }
 
                                     }
@@ -299,7 +307,7 @@ namespace Initmargin {
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loException.StackTrace, @"[ ]+at[ ]+[^\\]*Ldoea@").Index > 0)
                     {
-                        lnlinenoindex = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("Ldoea@", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(loException.StackTrace.Substring(loException.StackTrace.IndexOf("Ldoea@", 0) + 6), "^[0-9]+").Value, out lnlinenoindex);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error at Program:" + loException.Message + Environment.NewLine + "Method Name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No.:" + lnlinenoindex.ToString();

@@ -258,7 +258,8 @@ namespace Oracle.ManagedDataAccess.Client
 
         // sysdate becomes a call, each operand of || (a name, bind parameter or string literal) counts
         // NULL as '', and an ORDER BY closing the statement is resolved as Oracle does,
-        // against the names of the select list: a term naming a select-list column becomes its position.
+        // against the names of the select list: a term naming a select-list column becomes its position,
+        // and one naming two of them is ambiguous (ORA-00960).
         internal static string ToSqlite(string tcSql)
         {
             string lcSql = Regex.Replace(tcSql, @"\bsysdate\b", "sysdate()", RegexOptions.IgnoreCase);
@@ -304,6 +305,7 @@ namespace Oracle.ManagedDataAccess.Client
                     string lcKey = loTerm.Groups[1].Value.ToUpperInvariant();
                     int lnPosition = loExpressions.IndexOf(lcKey);
                     if (lnPosition < 0 && !lcKey.Contains(".")) lnPosition = loNames.IndexOf(lcKey);
+                    if (lnPosition >= 0 && loExpressions[lnPosition] != lcKey && loNames.LastIndexOf(lcKey) != lnPosition) throw new InvalidOperationException("ORA-00960: ambiguous column naming in select list");
                     if (lnPosition >= 0) lcTerm = " " + (lnPosition + 1) + loTerm.Groups[2].Value;
                 }
                 loTerms.Add(lcTerm);

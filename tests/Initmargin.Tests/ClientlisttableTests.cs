@@ -74,7 +74,7 @@ namespace Initmargin.Tests
             Assert.Equal(new[] { "C2", "C3" }, Clients(moDatabase.Session(), tcStartcode: "C2", tcEndcode: "C3"));
             Assert.Equal(new[] { "C2", "C3" }, Clients(moDatabase.Session(), tcStartname: "Asha", tcEndname: "Bala"));
             Assert.Equal(new[] { "C1", "C2", "C3" }, Clients(moDatabase.Session(), tcStartname: "Asha"));
-            Assert.Equal(new[] { "C1", "C3" }, Clients(moDatabase.Session(), tcClientfilter: "reltable.srno <> 2"));
+            Assert.Equal(new[] { "C1", "C3" }, Clients(moDatabase.Session(), tcClientfilter: "reltable.branchcode <> 'B2'"));
         }
 
         [Fact]
@@ -88,6 +88,13 @@ namespace Initmargin.Tests
             loFamily.gnFamilyfilter = 1;
             loFamily.gaSubbranchcode = new[] { "FAM1", "FAM3", "" };
             Assert.Equal(new[] { "C1", "C3" }, Clients(loFamily));
+
+            // Lists filled to their last entry, with no blank after it.
+            Ldcommon.ldclasslibrary loFull = moDatabase.SubHo("1001");
+            loFull.gnFamilyfilter = 1;
+            loFull.gaSubbranchho = new[] { "B1", "B2", "B3" };
+            loFull.gaSubbranchcode = new[] { "FAM1", "FAM3" };
+            Assert.Equal(new[] { "C1", "C3" }, Clients(loFull));
 
             moDatabase.Execute("INSERT INTO angelcommon.brokucc (mapinid, userid, subbranchcode) VALUES ('F01', 'U01', 'B3')");
             Assert.Equal(new[] { "C3" }, Clients(moDatabase.LongList("1001")));

@@ -100,6 +100,13 @@ namespace Initmargin.Tests
             loFamily.gaSubbranchcode = new[] { "FAM2", "FAM3", "" };
             Assert.Equal(new[] { "K2", "K3" }, Collaterals(loFamily));
 
+            // Lists filled to their last entry, with no blank after it.
+            Ldcommon.ldclasslibrary loFull = moDatabase.SubHo("A01");
+            loFull.gnFamilyfilter = 1;
+            loFull.gaSubbranchho = new[] { "B1", "B2", "B3" };
+            loFull.gaSubbranchcode = new[] { "FAM2", "FAM3" };
+            Assert.Equal(new[] { "K2", "K3" }, Collaterals(loFull));
+
             moDatabase.Execute("INSERT INTO UPMSUSR VALUES ('F01', 'U01'); INSERT INTO UPMSACS (FIRM_NUMBER, USER_ID, USER_BRANCH_CODE) VALUES ('F01', 'U01', 'B3')");
             Assert.Equal(new[] { "K3" }, Collaterals(moDatabase.LongList("A01")));
         }

@@ -43,10 +43,10 @@ namespace Initmargin.Tests
             }
         }
 
-        // The contract notes of the new rows, after the two documents already listed.
+        // The contract notes of the rows: the documents already listed are not among them.
         private string[] Notes(Ldcommon.ldclasslibrary toLdcommon, string tcClientFilter, int tnSortorder = 1, int tnOnlyclients = 0, int tnAngleselection = 1, string tcColumn = "CONTRACT_NOTE")
         {
-            return TestDatabase.Column(Call(toLdcommon, tcClientFilter, tnSortorder, tnOnlyclients, tnAngleselection), tcColumn).Skip(2).ToArray();
+            return TestDatabase.Column(Call(toLdcommon, tcClientFilter, tnSortorder, tnOnlyclients, tnAngleselection), tcColumn).ToArray();
         }
 
         [Fact]
@@ -56,13 +56,13 @@ namespace Initmargin.Tests
             Ldcommon.ldclasslibrary loLdcommon = moDatabase.Session();
             DataTable loTable = Call(loLdcommon, "");
 
-            Assert.Equal(new[] { "OLD1", "OLD2", "CN1", "CN5" }, TestDatabase.Column(loTable, "CONTRACT_NOTE"));
-            DataRow loRow = loTable.Rows[2];
+            Assert.Equal(new[] { "CN1", "CN5" }, TestDatabase.Column(loTable, "CONTRACT_NOTE"));
+            DataRow loRow = loTable.Rows[0];
             Assert.Equal(moDatabase.gcFolder + "\\CN1_05122026_CN1.pdf", loRow["FILE_PATH"]);
-            Assert.Equal(("Yes", "No"), (loRow["DIGITAL_MANDATORY"], loTable.Rows[3]["DIGITAL_MANDATORY"]));
+            Assert.Equal(("Yes", "No"), (loRow["DIGITAL_MANDATORY"], loTable.Rows[1]["DIGITAL_MANDATORY"]));
             Assert.Equal(("P1", "B1", "AC1", "1-Contract Confirmation", "PDF"), (loRow["CLIENT_CODE"], loRow["BRANCH_CODE"], loRow["BANK_ACNO"], loRow["PAGE_EDESC"], loRow["FILE_TYPE"]));
             Assert.Equal(new DateTime(2026, 12, 5), loRow["DATE1"]);
-            Assert.Equal("Files processed: 4", loLdcommon.gcErrormessage);
+            Assert.Equal("Files processed: 2", loLdcommon.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loLdcommon.gcConn.State);
 
             loLdcommon = moDatabase.Session();
@@ -77,10 +77,10 @@ namespace Initmargin.Tests
             var laProviders = new[] { ("DSC", lcFolder + "\\CN1_05122026_CN1.pdf"), ("ESIGN", lcFolder + "CN1-1_05122026.pdf"), ("NSDL", lcFolder + "\\IM_20261205_CN1.pdf") };
             foreach ((string lcProvider, string lcPath) in laProviders)
             {
-                DataRow loRow = Call(moDatabase.Session(), "P1", tcDigitalprovider: lcProvider).Rows[2];
+                DataRow loRow = Call(moDatabase.Session(), "P1", tcDigitalprovider: lcProvider).Rows[0];
                 Assert.Equal((lcPath, "No"), (loRow["FILE_PATH"], loRow["DIGITAL_MANDATORY"]));
                 File.WriteAllText(lcPath, "signed");
-                Assert.Equal("Yes", Call(moDatabase.Session(), "P1", tcDigitalprovider: lcProvider).Rows[2]["DIGITAL_MANDATORY"]);
+                Assert.Equal("Yes", Call(moDatabase.Session(), "P1", tcDigitalprovider: lcProvider).Rows[0]["DIGITAL_MANDATORY"]);
             }
         }
 
@@ -121,6 +121,13 @@ namespace Initmargin.Tests
             loDealer.gnDealerfilter = 1;
             loDealer.gaSubbranchcode = new[] { "DL9", "DL7", "" };
             Assert.Equal(new[] { "CN1", "CN5" }, Notes(loDealer, "P"));
+
+            // Lists filled to their last entry, with no blank after it.
+            Ldcommon.ldclasslibrary loFull = moDatabase.SubHo("H01");
+            loFull.gnDealerfilter = 1;
+            loFull.gaSubbranchho = new[] { "B1", "B2", "B3" };
+            loFull.gaSubbranchcode = new[] { "DL9", "DL7" };
+            Assert.Equal(new[] { "CN1", "CN5" }, Notes(loFull, "P"));
 
             Ldcommon.ldclasslibrary loCrossdealer = moDatabase.SubHo("H01", "B1", "B2", "B3");
             loCrossdealer.gnCrossdealerfilter = 1;

@@ -108,6 +108,10 @@ namespace Initmargin
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcSubbranch += " null))";
+                                    }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1)
@@ -173,6 +177,10 @@ namespace Initmargin
                                                 break;
                                             }
                                         }
+                                        else
+                                        {
+                                            lcFilterconsolidation += " 1=0 ))";
+                                        }
                                     }
                                 }
 
@@ -223,7 +231,7 @@ namespace Initmargin
                         {
                             if (tcOrdercriteria == "Decendingorderbilldate")
                             {
-                                lcQuery += " order by Todate desc";
+                                lcQuery += " order by Date_to desc";
                             }
                             else
                             {
@@ -263,7 +271,7 @@ namespace Initmargin
                     loRow["Firmnumber"] = loLdcommon.gcFirmnumber;
                     loRow["Financialyear"] = loLdcommon.gcFinancialyear;
                     loRow["clientcode"] = loDatatable.Rows[i]["Clientcode"];
-                    loRow["Date"] = loDatatable.Rows[i]["Clientcode"];
+                    loRow["Date"] = tdTransactiondate;
                     loRow["Sendto"] = "New Berry";
                     loRow["Condate1"] = tdTransactiondate;
                     loRow["Con1"] = "";
