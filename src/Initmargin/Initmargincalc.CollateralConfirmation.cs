@@ -12,7 +12,7 @@ namespace Initmargin {
         {
             String lcSqlstring = string.Empty;
             string lcBranchcode, lcCompanycode;
-            DataTable    loDataset, loReturntable;
+            DataTable    loDatatable;
             List<OracleParameter> loParameters = new List<OracleParameter>();
 
             try
@@ -133,7 +133,7 @@ namespace Initmargin {
                     }
                 }
 
-                loDataset = new DataTable();
+                loDatatable = new DataTable();
                 loParameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
                 lcSqlstring = string.Empty;
                 if (tnAngleselection == 1)
@@ -285,19 +285,19 @@ namespace Initmargin {
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(loParameters.ToArray());
-                loLdcommon.moDataadapter.Fill(loDataset);
-                if ((loDataset.Rows.Count <= 0))
+                loLdcommon.moDataadapter.Fill(loDatatable);
+                if ((loDatatable.Rows.Count <= 0))
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open) {
                     loLdcommon.gcConn.Close(); }
                      loLdcommon.gcErrormessage = "No records found";
                     return (null);
                 }
-                loLdcommon.gcErrormessage = "Total recods loaded:" + loDataset.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "Total recods loaded:" + loDatatable.Rows.Count.ToString();
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
-                loDataset.TableName = "InitMarginData";
-                return (loDataset);
+                loDatatable.TableName = "InitMarginData";
+                return (loDatatable);
             }
 
             catch (Exception loException)

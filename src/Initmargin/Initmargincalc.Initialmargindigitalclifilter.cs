@@ -13,7 +13,7 @@ namespace Initmargin
             string lcSqlCommand = null;
             DataTable loDatatable;
             string lcWhereclausebranch, lcWhereclauseholder, lcBranchclausedealer, lcDealercodeclause;
-            DataTable loDatatable1;
+            DataTable loDocumenttable;
             try
             {
                 if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
@@ -499,19 +499,19 @@ namespace Initmargin
                     return null;
                 }
 
-                loDatatable1 = new DataTable();
+                loDocumenttable = new DataTable();
                 lcSqlCommand = "select firm_number,fin_year,contract_note,upper(page_edesc) as page_edesc,'' as file_type,date1, ";
                 lcSqlCommand = lcSqlCommand + "'' as alternate_edesc,'' as submenu_id,0 as file_sel,'' as file_path,'' as digital_refno,'' as digital_maker, ";
                 lcSqlCommand = lcSqlCommand + "'' as dpid,'' as account_type,'' as bank_acno,0 as tran_type,'' as ifsc_code,'' as client_code,'' as branch_code,'' as digital_mandatory ";
                 lcSqlCommand = lcSqlCommand + "from v_bnksetmst_con where 1 = 0 union all select firm_number,fin_year,doc_no,page_edesc,'',date1, ";
                 lcSqlCommand = lcSqlCommand + "'','',0,'','','','','','',0,'','','','' from tsms_upload where 1 = 0 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlCommand, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(loDatatable1);
+                loLdcommon.moDataadapter.Fill(loDocumenttable);
 
                 for (int i = 0; i <= loDatatable.Rows.Count - 1; i++)
                 {
                     string lcFilepath = string.Empty;
-                    DataRow DataRow;
+                    DataRow loRow;
                     string lcProvider = tcDigitalprovider.Trim();
                     if (lcProvider == "DSC")
                     {
@@ -525,43 +525,43 @@ namespace Initmargin
                     {
                         lcFilepath = tcFilepath + "\\IM_" + tdEnddate.ToString("yyyyMMdd") + "_" + System.Convert.ToString(loDatatable.Rows[i]["CONTRACT_NOTE"]).Trim() + ".pdf";
                     }
-                    DataRow = loDatatable1.NewRow();
-                    DataRow["FIRM_NUMBER"] = loLdcommon.gcFirmnumber;
-                    DataRow["FIN_YEAR"] = loLdcommon.gcFinancialyear;
-                    DataRow["CONTRACT_NOTE"] = loDatatable.Rows[i]["CONTRACT_NOTE"];
-                    DataRow["PAGE_EDESC"] = loDatatable.Rows[i]["TEMPLATE"];
-                    DataRow["FILE_TYPE"] = "PDF";
-                    DataRow["DATE1"] = tdEnddate;
-                    DataRow["ALTERNATE_EDESC"] = "";
-                    DataRow["SUBMENU_ID"] = "";
-                    DataRow["FILE_SEL"] = 0;
-                    DataRow["FILE_PATH"] = lcFilepath;
-                    DataRow["DIGITAL_REFNO"] = "";
-                    DataRow["DIGITAL_MAKER"] = "";
-                    DataRow["DPID"] = loDatatable.Rows[i]["DPID"];
-                    DataRow["ACCOUNT_TYPE"] = loDatatable.Rows[i]["ACCOUNT_TYPE"];
-                    DataRow["BANK_ACNO"] = loDatatable.Rows[i]["BANK_ACNO"];
-                    DataRow["TRAN_TYPE"] = 0;
-                    DataRow["IFSC_CODE"] = loDatatable.Rows[i]["IFSC_CODE"];
-                    DataRow["CLIENT_CODE"] = loDatatable.Rows[i]["PARTY_CODE"];
-                    DataRow["BRANCH_CODE"] = loDatatable.Rows[i]["BRANCH_CODE"];
+                    loRow = loDocumenttable.NewRow();
+                    loRow["FIRM_NUMBER"] = loLdcommon.gcFirmnumber;
+                    loRow["FIN_YEAR"] = loLdcommon.gcFinancialyear;
+                    loRow["CONTRACT_NOTE"] = loDatatable.Rows[i]["CONTRACT_NOTE"];
+                    loRow["PAGE_EDESC"] = loDatatable.Rows[i]["TEMPLATE"];
+                    loRow["FILE_TYPE"] = "PDF";
+                    loRow["DATE1"] = tdEnddate;
+                    loRow["ALTERNATE_EDESC"] = "";
+                    loRow["SUBMENU_ID"] = "";
+                    loRow["FILE_SEL"] = 0;
+                    loRow["FILE_PATH"] = lcFilepath;
+                    loRow["DIGITAL_REFNO"] = "";
+                    loRow["DIGITAL_MAKER"] = "";
+                    loRow["DPID"] = loDatatable.Rows[i]["DPID"];
+                    loRow["ACCOUNT_TYPE"] = loDatatable.Rows[i]["ACCOUNT_TYPE"];
+                    loRow["BANK_ACNO"] = loDatatable.Rows[i]["BANK_ACNO"];
+                    loRow["TRAN_TYPE"] = 0;
+                    loRow["IFSC_CODE"] = loDatatable.Rows[i]["IFSC_CODE"];
+                    loRow["CLIENT_CODE"] = loDatatable.Rows[i]["PARTY_CODE"];
+                    loRow["BRANCH_CODE"] = loDatatable.Rows[i]["BRANCH_CODE"];
                     if (System.IO.File.Exists(lcFilepath))
                     {
-                        DataRow["DIGITAL_MANDATORY"] = "Yes";
+                        loRow["DIGITAL_MANDATORY"] = "Yes";
                     }
                     else
                     {
-                        DataRow["DIGITAL_MANDATORY"] = "No";
+                        loRow["DIGITAL_MANDATORY"] = "No";
                     }
-                    loDatatable1.Rows.Add(DataRow);
+                    loDocumenttable.Rows.Add(loRow);
                 }
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
 
-                loLdcommon.gcErrormessage = "Files processed: " + loDatatable1.Rows.Count.ToString();
-                return loDatatable1.DefaultView.ToTable();
+                loLdcommon.gcErrormessage = "Files processed: " + loDocumenttable.Rows.Count.ToString();
+                return loDocumenttable.DefaultView.ToTable();
             }
             catch (Exception ex)
             {

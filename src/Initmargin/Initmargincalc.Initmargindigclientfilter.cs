@@ -242,14 +242,13 @@ namespace Initmargin
                         }
                 }
 
-                OracleDataAdapter loAdapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
-                loAdapter.SelectCommand.BindByName = true;
-                loAdapter.SelectCommand.Parameters.AddRange(loParameters.ToArray());
-                loLdcommon.moDataadapter = loAdapter;
-                int recs = loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                loLdcommon.moDataadapter.SelectCommand.Parameters.AddRange(loParameters.ToArray());
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
-                DataTable loTable1;
-                loTable1 = new DataTable();
+                DataTable loSchedulertable;
+                loSchedulertable = new DataTable();
                 lcQuery = "";
 
                 lcQuery += " Select Clientcode,Reqpath,to_char(date_fr,'dd/MM/yyyy') as frdate,to_char(date_to,'dd/MM/yyyy') as todate,";
@@ -258,7 +257,7 @@ namespace Initmargin
                 lcQuery += "from angelclientschedulersettingclmst";
                 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(loTable1);
+                loLdcommon.moDataadapter.Fill(loSchedulertable);
 
 
                 i = 0;
@@ -267,7 +266,7 @@ namespace Initmargin
                 {
                     string lcFilepath = string.Empty;
                     lcFilepath = tcFilepath + "/" + tdTransactiondate.ToString("yyyyMMdd") + Convert.ToString(loDatatable.Rows[i]["Clientcode"]).Trim() + ".jpg";
-                    DataRow loRow = loTable1.NewRow();
+                    DataRow loRow = loSchedulertable.NewRow();
                     loRow["Firmnumber"] = loLdcommon.gcFirmnumber;
                     loRow["Financialyear"] = loLdcommon.gcFinancialyear;
                     loRow["clientcode"] = loDatatable.Rows[i]["Clientcode"];
@@ -297,14 +296,14 @@ namespace Initmargin
 
                         loRow["Con2"] = "820";
 
-                    loTable1.Rows.Add(loRow);
+                    loSchedulertable.Rows.Add(loRow);
                     i = i + 1;
                 }
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
                 loLdcommon.gcErrormessage = "Count: " + loDatatable.Rows.Count.ToString();
-                return loTable1.DefaultView.ToTable();
+                return loSchedulertable.DefaultView.ToTable();
 
 
 

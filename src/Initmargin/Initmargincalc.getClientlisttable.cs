@@ -167,7 +167,7 @@ namespace Initmargin {
                     loSQl = loSQl + " ORDER BY clientcode";
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(loSQl, loLdcommon.gcConn);
-                int rows = loLdcommon.moDataadapter.Fill(loClidt);
+                loLdcommon.moDataadapter.Fill(loClidt);
                 loLdcommon.gcErrormessage = "Client List fetched successfully. Records fetched - " + loClidt.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open) {
                     loLdcommon.gcConn.Close();
