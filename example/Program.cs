@@ -8,7 +8,7 @@ using Microsoft.Data.Sqlite;
 using Oracle.ManagedDataAccess.Client;
 
 // Makes a stand-in database in a temporary folder from src/schema.sql and a few rows,
-// then calls the library's four jobs and prints what each gives.
+// then calls the library's four methods and prints what each gives.
 class Program
 {
     static string gcFolder;

@@ -1,4 +1,4 @@
--- The tables the jobs read, with the columns their SQL names (views as plain tables).
+-- The tables the calls read, with the columns their SQL names (views as plain tables).
 -- Dates are DATE; the stand-in keeps them as 'YYYY-MM-DD HH24:MI:SS'.
 
 -- CollateralConfirmation
